@@ -99,7 +99,7 @@ public class ListController : MonoBehaviour
             }
             else
             {
-                moveHistory.MaybeAddMove(currentOrder, lastDroppedElement);
+                moveHistory.MaybeAddMove(GetCurrentOrder(), lastDroppedElement);
                 UpdateLabels();
                 if (IsIllegalState())
                 {
@@ -334,7 +334,7 @@ public class ListController : MonoBehaviour
 
     public List<string> GetCurrentOrder() 
     {
-        return currentOrder;
+        return GetComponentsInChildren<ListElement>().Select(o => o.name).ToList();
     }
 
     public List<ListElement> GetListElements(){

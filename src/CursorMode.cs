@@ -1,0 +1,1 @@
+public enum CursorMode { cursor, mouse, gantry }
