@@ -5,7 +5,9 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Net.Sockets;
 using System.Threading;
+using Mirror;
 using UnityEngine;
 
 public static class Program
@@ -22,7 +24,11 @@ public static class Program
         GameScene scene = GameScene.Build(args.Length > 1 ? args[1] : Path.Combine("src", "Database"));
         if (mode == "host") { scene.network.StartHost(); }
         else if (mode == "server") { scene.network.StartServer(); }
-        else { scene.network.StartClient(); }
+        else
+        {
+            try { scene.network.StartClient(); }
+            catch (SocketException) { Console.WriteLine("Could not connect to the server at {0}.", scene.network.networkAddress); return 1; }
+        }
 
         BlockingCollection<string> commands = new BlockingCollection<string>();
         if (mode != "server")
@@ -42,7 +48,8 @@ public static class Program
             nextFrame += 1.0 / 60;
             double ahead = nextFrame - clock.Elapsed.TotalSeconds;
             if (ahead > 0) { Thread.Sleep(TimeSpan.FromSeconds(ahead)); }
-            if (mode == "server" || clock.Elapsed.TotalSeconds < waitUntil) { continue; }
+            // A participant's commands wait until the server has spawned their player
+            if (mode == "server" || clock.Elapsed.TotalSeconds < waitUntil || (NetworkClient.active && NetworkClient.localPlayer == null)) { continue; }
             if (commands.IsCompleted) { return 0; }
             if (!commands.TryTake(out string command)) { continue; }
             string[] words = command.Trim().Split(' ', 2);

@@ -168,6 +168,7 @@ namespace Mirror
         public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player)
         {
             conn.identity = player;
+            if (conn == localConnection) { NetworkClient.localPlayer = player; }
             Spawn(player, conn);
             return true;
         }
@@ -220,6 +221,7 @@ namespace Mirror
     public static class NetworkClient
     {
         public static NetworkConnection connection { get; internal set; }
+        public static GameObject localPlayer { get; internal set; }
         public static bool active => connection != null;
         static readonly ConcurrentQueue<string> incoming = new ConcurrentQueue<string>();
         static readonly Dictionary<int, GameObject> spawned = new Dictionary<int, GameObject>();
@@ -228,6 +230,7 @@ namespace Mirror
         internal static void Reset()
         {
             connection = null;
+            localPlayer = null;
             connected = false;
             incoming.Clear();
             spawned.Clear();
@@ -280,6 +283,7 @@ namespace Mirror
                         foreach (NetworkBehaviour b in go.GetComponents<NetworkBehaviour>()) { b.isClient = true; b.isLocalPlayer = (bool)message["owner"]; }
                         SyncState.Write(go, message["state"].AsArray());
                         spawned[netId] = go;
+                        if ((bool)message["owner"]) { localPlayer = go; }
                         break;
                     case "state": if (spawned.TryGetValue(netId, out GameObject target)) SyncState.Write(target, message["state"].AsArray()); break;
                     case "destroy": if (spawned.Remove(netId, out GameObject gone)) UnityEngine.Object.Destroy(gone); break;
