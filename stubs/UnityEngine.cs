@@ -70,7 +70,7 @@ namespace UnityEngine
             for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.Attributes.HasFlag(FieldAttributes.NotSerialized) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                     object value = f.GetValue(from);
                     if (value is Object o && map.TryGetValue(o, out Object mapped)) value = mapped;
                     f.SetValue(to, value);
