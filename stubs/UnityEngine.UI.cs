@@ -162,8 +162,6 @@ namespace UnityEngine.UI.Extensions
         public struct ReorderableListEventStruct
         {
             public GameObject DroppedObject;
-            public int FromIndex;
-            public int ToIndex;
         }
 
         public class ReorderableListHandler : UnityEvent<ReorderableListEventStruct> { }
@@ -222,11 +220,9 @@ namespace UnityEngine.UI.Extensions
             if (!isDragging) return;
             isDragging = false;
             ReorderableList list = List;
-            int from = transform.GetSiblingIndex();
-            int to = list.SlotAt(eventData.position);
-            transform.SetSiblingIndex(to);
+            transform.SetSiblingIndex(list.SlotAt(eventData.position));
             list.Layout();
-            list.OnElementDropped.Invoke(new ReorderableList.ReorderableListEventStruct { DroppedObject = gameObject, FromIndex = from, ToIndex = to });
+            list.OnElementDropped.Invoke(new ReorderableList.ReorderableListEventStruct { DroppedObject = gameObject });
         }
 
         // Ends a drag without a drop: the element goes back to its slot.
