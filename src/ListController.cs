@@ -245,6 +245,7 @@ public class ListController : MonoBehaviour
         if (exceededFlipsBy > 0)
         {
             RevertIllegalMove(exceededFlipsBy);
+            RevertFlips(CalculateCurrentFlips());
         }
     }
 

@@ -34,9 +34,11 @@ public class ListControllerTests
         using Game game = new Game(Game.Settings(), twoMoves);
         game.Begin();
         List<string> shown = game.Tiles;
-        game.DragTile(4, 0); // Four flips where two are allowed
-        Assert.Equal(Moved(shown, 4, 2), game.Tiles);
+        game.DragTile(3, 1);
         Assert.Contains("Moves: 2 of 2 flips used", game.Screen);
+        game.DragTile(0, 4); // Past the limit once other tiles are out of place
+        Assert.Contains("Moves: 2 of 2 flips used", game.Screen);
+        Assert.True(ListController.CalculateFlips(shown, game.Tiles) <= 2);
         Assert.Equal(game.Tiles, game.List.moveHistory.GetCurrentMove());
     }
 
