@@ -333,10 +333,10 @@ public class GameStateInterface : NetworkBehaviour
         int randNum;
         int userIndex = responsesToPage.FindIndex(o => o.user.uniqueID == user.uniqueID);
 
-        for (int i = 0; i < samples; i++)
+        for (int i = 0; i < samples && responsesToPage.Count > 0; i++)
         {
             randNum = UnityEngine.Random.Range(0, responsesToPage.Count);
-            if (randNum == userIndex) // Don't count this user
+            if (randNum == userIndex && responsesToPage.Count > 1) // Don't count this user, unless theirs is the only response
             {
                 i--;
                 continue;
@@ -473,8 +473,10 @@ public class GameStateInterface : NetworkBehaviour
 
             int chosenItem = GetRandomWeightedIndex(itemCounts);
 
-            if (chosenItem == -1) { //If this whole round has weird stuff (Our clipping weight is too high, we shoud be super conservative instead)
+            if (chosenItem == -1) { //If this whole round has weird stuff (no counts left, or our clipping weight is too high), draw evenly from the items left
                 Debug.Log("What");
+                List<int> itemsLeft = Enumerable.Range(0, qSize).Except(chosenItems).ToList();
+                chosenItem = itemsLeft[UnityEngine.Random.Range(0, itemsLeft.Count)];
             }
 
 

@@ -292,7 +292,7 @@ public class ListController : MonoBehaviour
 
         ScrollRect scrollRect = GetComponentInParent<ScrollRect>();
 
-        RectTransform viewPortSizeDelta = GetComponentInParent<RectTransform>();
+        RectTransform viewPortSizeDelta = transform.parent.GetComponent<RectTransform>();
         RectTransform listSizeDelta = GetComponent<RectTransform>();
 
         if (numFlipped > 0)

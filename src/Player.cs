@@ -19,6 +19,7 @@ public class Player : NetworkBehaviour
     }
 
     private void Update() {
+        if (!isLocalPlayer) return;
         if (flipChart == null) {
             try {
                 flipChart = GameObject.Find("QuestionScreen").GetComponent<FlipChartController>();

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Mirror;
 using Xunit;
 
@@ -82,5 +83,30 @@ public class GameStateInterfaceTests
         Assert.Equal(reversed, state.GetPageRanking(1, new User("Ada"))); // One ranking is given back as it is
         for (int i = 0; i < 3; i++) { Game.SendRanking("User" + i, 0, cities); }
         for (int i = 0; i < 5; i++) { Assert.Equal(cities, state.GetPageRanking(1, new User("Ada"))); }
+    }
+
+    [Fact]
+    public void ProbabilisticRankingRanksEveryItemWhenNoCountIsLeftToDraw()
+    {
+        using Game game = new Game(Game.Settings(clipping: 0.6f));
+        GameStateInterface state = game.State;
+        Assert.Equal(cities.OrderBy(o => o), state.GetPageRanking(1, new User("Ada")).OrderBy(o => o)); // No responses yet
+        Game.SendRanking("Bo", 0, Enumerable.Reverse(cities).ToList());
+        Game.SendRanking("Cy", 0, cities);
+        Assert.Equal(cities.OrderBy(o => o), state.GetPageRanking(1, new User("Ada")).OrderBy(o => o)); // Clipping zeroes both last places
+    }
+
+    [Fact]
+    public void BootstrappedRankingOfALoneResponseIsThatResponse()
+    {
+        using Game game = new Game("{\"responsesPerRound\": 1, \"aggregationMechanism\": \"bootstrapping\", \"bootstrappingSamples\": 3, \"useFlips\": true}");
+        GameStateInterface state = game.State;
+        User ada = new User("Ada");
+        Assert.Empty(state.GetBootstrappedRanking(1, ada)); // No responses to draw from
+        List<string> own = Enumerable.Reverse(cities).ToList();
+        NetworkClient.Send(new Messager.RankingMessage { ranking = own, shownRanking = cities, user = ada, round = 0 });
+        Task<List<string>> bootstrapped = Task.Run(() => state.GetBootstrappedRanking(1, ada));
+        Assert.True(bootstrapped.Wait(5000)); // Drawing only this user's response does not go on for ever
+        Assert.Equal(own, bootstrapped.Result);
     }
 }

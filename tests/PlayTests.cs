@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Mirror;
 using UnityEngine;
 using Xunit;
 
@@ -166,5 +167,14 @@ public class PlayTests
         Assert.Contains("[Mute] sound off", game.Screen);
         game.Do("click Mute");
         Assert.False(audio.mute);
+    }
+
+    [Fact]
+    public void AnotherParticipantsPlayerDoesNotTakeTheChartsPlayer()
+    {
+        using Game game = new Game();
+        game.scene.network.OnServerAddPlayer(new NetworkConnectionToClient { connectionId = 1 });
+        game.Begin();
+        Assert.Same(NetworkClient.localPlayer.GetComponent<Player>(), game.scene.flipChart.player);
     }
 }
