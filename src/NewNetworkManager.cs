@@ -4,7 +4,6 @@ using Mirror;
 using Tamarin.Firebase;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 
 public class NewNetworkManager : NetworkManager
 {
