@@ -564,7 +564,7 @@ public class GameStateInterface : NetworkBehaviour
         {
 
             int maxIndex = Mathf.Min(maxMovement, sizeOfList - i); //We have to choose some number randomly between elements to prevent underfloweD i
-            int newIndex = (int)UnityEngine.Random.Range(0, maxIndex);
+            int newIndex = UnityEngine.Random.Range(0, maxIndex);
             mutatedOrder.Add(copiedOrder[newIndex]);
             copiedOrder.RemoveAt(newIndex);
         }
